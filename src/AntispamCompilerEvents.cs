@@ -1,0 +1,11 @@
+using Enterprise.Common.Logging;
+
+namespace Enterprise.Scanning.Antispam
+{
+    public enum AntispamCompilerEvents
+    {
+        CompilationStarted,
+        CompilationSucceeded,
+        CompilationFailed
+    }
+}

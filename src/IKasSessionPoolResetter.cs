@@ -1,0 +1,7 @@
+namespace Enterprise.Scanning.Antispam
+{
+    public interface IKasSessionPoolResetter
+    {
+        void ResetSessionPool();
+    }
+}

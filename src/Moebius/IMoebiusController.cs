@@ -1,0 +1,8 @@
+namespace Enterprise.Scanning.Antispam.Moebius
+{
+    public interface IMoebiusController
+    {
+        void StartAsync();
+        void Stop();
+    }
+}

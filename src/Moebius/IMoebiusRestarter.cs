@@ -1,0 +1,7 @@
+namespace Enterprise.Scanning.Antispam.Moebius
+{
+    public interface IMoebiusRestarter
+    {
+        void RestartMoebius();
+    }
+}
