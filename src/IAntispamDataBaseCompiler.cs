@@ -2,7 +2,6 @@ using System.Runtime.InteropServices;
 
 using Enterprise.Common.Logging;
 using Enterprise.Common.Utilities;
-using Enterprise.Configuration.Subsets;
 
 namespace Enterprise.Scanning.Antispam
 {

@@ -1,0 +1,8 @@
+using System;
+
+namespace Enterprise.Scanning.Antispam
+{
+    public class AntispamCompilationArtifactsNotExistsException : Exception
+    {
+    }
+}

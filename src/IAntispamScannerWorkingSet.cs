@@ -1,0 +1,6 @@
+namespace Enterprise.Scanning.Antispam
+{
+    public interface IAntispamScannerWorkingSet : IAntispamScanner, IMimeParser, IKasSessionPoolResetter
+    {
+    }
+}
