@@ -32,18 +32,18 @@ namespace Enterprise.Scanning.Antispam.Tests
         private bool _needsRestart;
         private Action _periodicJob;
 
-        public void Start(MoebiusInitData initData)
+        void IMoebius.Start(MoebiusInitData initData)
         {
             _log.Add("Start");
             _startedWith = initData;
             Throw(_startFailure);
         }
 
-        public void Stop() => _log.Add(_suppresser.DoSuppress ? "Stop (suppressed)" : "Stop");
+        void IMoebius.Stop() => _log.Add(_suppresser.DoSuppress ? "Stop (suppressed)" : "Stop");
 
-        public bool NeedRestart() => _needsRestart;
+        bool IMoebius.NeedRestart() => _needsRestart;
 
-        public void Add(Action job)
+        void IJobExecuter.Add(Action job)
         {
             try
             {
@@ -55,25 +55,25 @@ namespace Enterprise.Scanning.Antispam.Tests
             }
         }
 
-        public ICancelableDelayedJob StartPeriodicJob(TimeSpan period, Action job)
+        ICancelableDelayedJob IDelayedJobExecuter.StartPeriodicJob(TimeSpan period, Action job)
         {
             _periodicJob = job;
             return this;
         }
 
-        public void BlockingCancel() => _log.Add("Cancel");
+        void ICancelableDelayedJob.BlockingCancel() => _log.Add("Cancel");
 
-        public void Write(EventSeverity severity, string message) => _log.Add(message);
+        void IComponentLogger.Write(EventSeverity severity, string message) => _log.Add(message);
 
-        public void WriteException(Exception exception) => _log.Add("Exception: " + exception.Message);
+        void IComponentLogger.WriteException(Exception exception) => _log.Add("Exception: " + exception.Message);
 
-        public void PerformBasesSmokeTest()
+        void IBasesSmokeTester.PerformBasesSmokeTest()
         {
             _log.Add("SmokeTest");
             Throw(_smokeTestFailure);
         }
 
-        public void ResetSessionPool() => _log.Add("ResetSessionPool");
+        void IKasSessionPoolResetter.ResetSessionPool() => _log.Add("ResetSessionPool");
 
         [Fact]
         public void StartAsync_StartsMoebiusAfterSmokeTest_AndResetsSessionPool()
@@ -150,7 +150,7 @@ namespace Enterprise.Scanning.Antispam.Tests
         }
 
         [Fact]
-        public void InterprocessSynchronizer_WaitsWhileAnotherHoldsTheLock()
+        public async Task InterprocessSynchronizer_WaitsWhileAnotherHoldsTheLock()
         {
             var holder = new InterprocessSynchronizer();
             Assert.True(holder.TryEnterLock());
@@ -159,13 +159,14 @@ namespace Enterprise.Scanning.Antispam.Tests
             {
                 Task<bool> waitingEnter = Task.Factory.StartNew(waiting.TryEnterLock, TaskCreationOptions.LongRunning);
                 Task<bool> abandonedEnter = Task.Factory.StartNew(abandoned.TryEnterLock, TaskCreationOptions.LongRunning);
-                Assert.Equal(-1, Task.WaitAny(new Task[] { waitingEnter, abandonedEnter }, 500));
+                Task timeToTry = Task.Delay(500);
+                Assert.Same(timeToTry, await Task.WhenAny(waitingEnter, abandonedEnter, timeToTry));
 
                 abandoned.Dispose();
                 holder.Dispose();
 
-                Assert.False(abandonedEnter.Result);
-                Assert.True(waitingEnter.Result);
+                Assert.False(await abandonedEnter);
+                Assert.True(await waitingEnter);
             }
         }
 

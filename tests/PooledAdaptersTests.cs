@@ -26,7 +26,7 @@ namespace Enterprise.Scanning.Antispam.Tests
 
         public bool IsStopping { get; private set; }
 
-        public void WriteException(Exception exception) => _written.Add(exception);
+        void ISupportInformationLogger.WriteException(Exception exception) => _written.Add(exception);
 
         [Fact]
         public void Scan_ReturnsScannersResult_WithinTheSettingsTimeout()

@@ -21,9 +21,9 @@ namespace Enterprise.Scanning.Antispam.Tests
             TestProductFailuresCreator.IsTestModeOn = false;
         }
 
-        public string GetCurrentExecutionContext() => _executionContext;
+        string IExecutionContextGetter.GetCurrentExecutionContext() => _executionContext;
 
-        public void Wait(TimeSpan duration) => _waits.Add(duration);
+        void ICurrentTimeProvider.Wait(TimeSpan duration) => _waits.Add(duration);
 
         [Fact]
         public void TimeoutHandling_MapsTimeoutToTimedOutError_AndPassesOtherResults()
