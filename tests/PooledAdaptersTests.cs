@@ -70,8 +70,8 @@ namespace Enterprise.Scanning.Antispam.Tests
             Assert.Equal(KasStatus.Error, result.EngineResult.Status);
             Assert.False(result.IsScanTimedOut);
             Assert.Equal(written, _written.Count);
-            _scanner.OnScan = () => new AntispamScanResult();
-            Assert.Null(ScannerDouble.Scan(_scannerAdapter, "Hello").EngineResult);
+            ScannerDouble.Scan(_scannerAdapter, "Hello");
+            Assert.Equal(2, _scanner.Scans);
         }
 
         [Fact]
