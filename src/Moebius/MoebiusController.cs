@@ -70,7 +70,7 @@ namespace Enterprise.Scanning.Antispam.Moebius {
         private readonly InterprocessSynchronizer _interprocessSynchronizer;
         private readonly ICancelableDelayedJob _checkHealthDelayedJob;
         private volatile bool _isMoebiusActive;
-        private volatile bool _isMoebuisStarted;
+        private volatile bool _isMoebiusStarted;
 
         public MoebiusController(
             IMoebius moebius,
@@ -103,14 +103,14 @@ namespace Enterprise.Scanning.Antispam.Moebius {
                     return;
                 }
 
-                if (_isMoebuisStarted) {
+                if (_isMoebiusStarted) {
                     _noServerSelectedMessageSuppresser.DoSuppress = true;
                     ExecuteHandlingKasExceptions(() => _moebius.Stop());
                     _noServerSelectedMessageSuppresser.DoSuppress = false;
                 }
 
                 _isMoebiusActive = false;
-                _isMoebuisStarted = false;
+                _isMoebiusStarted = false;
             }
 
             LogMoebiusState();
@@ -144,7 +144,7 @@ namespace Enterprise.Scanning.Antispam.Moebius {
                     return;
                 }
 
-                if (!_isMoebuisStarted) {
+                if (!_isMoebiusStarted) {
                     StartMoebiusCore();
                 } else {
                     ExecuteHandlingKasExceptions(() => {
@@ -155,7 +155,7 @@ namespace Enterprise.Scanning.Antispam.Moebius {
                         _logger.Write(EventSeverity.Verbose, "Moebius should be restarted");
                         _moebius.Stop();
                         _logger.Write(EventSeverity.Verbose, "Moebius was stopped");
-                        _isMoebuisStarted = false;
+                        _isMoebiusStarted = false;
                         StartMoebiusCore();
                     });
                 }
@@ -172,7 +172,7 @@ namespace Enterprise.Scanning.Antispam.Moebius {
                     } catch (AntispamCompilationArtifactsNotExistsException) {
                     }
 
-                    _isMoebuisStarted = ExecuteHandlingKasExceptions(() => {
+                    _isMoebiusStarted = ExecuteHandlingKasExceptions(() => {
                         _moebius.Start(_moebiusInitData);
                         _logger.Write(EventSeverity.Verbose, "Moebius was successfully started");
                         _kasSessionPoolResetter().ResetSessionPool();
@@ -194,7 +194,7 @@ namespace Enterprise.Scanning.Antispam.Moebius {
         private void LogMoebiusState() {
             _logger.Write(
                 EventSeverity.Verbose,
-                string.Format("IsMoebuisActive={0}; IsMoebuisStarted={1}", _isMoebiusActive, _isMoebuisStarted));
+                string.Format("IsMoebuisActive={0}; IsMoebuisStarted={1}", _isMoebiusActive, _isMoebiusStarted));
         }
     }
 }
