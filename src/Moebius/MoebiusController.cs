@@ -14,7 +14,7 @@ namespace Enterprise.Scanning.Antispam.Moebius {
         private readonly object _synchronizationRoot = new object();
         private readonly TimeSpan _filePollingTimeout = TimeSpan.FromSeconds(5);
         private readonly string _sharedFilePath;
-        private System.IO.FileStream _fileStream;
+        private FileStream _fileStream;
         private bool _isDisposed;
 
         public InterprocessSynchronizer() {
